@@ -28,8 +28,8 @@ namespace ValheimZoneGrid
         private MapLines fullMapLines;
         private MapLines miniMapLines;
 
-        private static readonly FieldInfo TextureSizeField = typeof(Minimap).GetField("m_textureSize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-        private static readonly FieldInfo PixelSizeField = typeof(Minimap).GetField("m_pixelSize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+        private static readonly FieldInfo TextureSizeField = typeof(Minimap).GetField("m_textureSize", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        private static readonly FieldInfo PixelSizeField = typeof(Minimap).GetField("m_pixelSize", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 
         private void Awake()
         {
